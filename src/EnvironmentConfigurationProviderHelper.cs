@@ -9,6 +9,8 @@ using System.Threading.Tasks;
 
 namespace QuaneNix.Daemon.DesktopExecution
 {
+    using EnvironmentConfigurationProvider = QuaneNix.EnvironmentConfigurationProvider.Desktop.EnvironmentConfigurationProvider;
+
     public static class EnvironmentConfigurationProviderHelper
     {
         private static ILogger Logger { get; } = LogManager.GetLogger(typeof(EnvironmentConfigurationProviderHelper));

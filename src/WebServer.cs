@@ -150,6 +150,9 @@ namespace QuaneNix.Daemon.DesktopExecution
                                 mime = "application/octet-stream";
                             }
 
+                            // Headers are sent with the first byte of the body, so the status is set
+                            // before it.
+                            context.Response.StatusCode = 200;
                             context.Response.ContentType = mime;
                             context.Response.ContentLength64 = input.Length;
                             context.Response.AddHeader("Date", DateTime.Now.ToString("r"));
@@ -179,9 +182,6 @@ namespace QuaneNix.Daemon.DesktopExecution
                             }
                         }
 
-                        // Headers are already sent once the body is written, so this status and a
-                        // later 500 do not reach the client; 200 is the default anyway.
-                        context.Response.StatusCode = 200;
                         context.Response.OutputStream.Flush();
                     }
                     catch (Exception ex)

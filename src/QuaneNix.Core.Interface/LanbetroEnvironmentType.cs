@@ -1,0 +1,11 @@
+namespace QuaneNix.Core.Interface
+{
+    /// <summary>
+    /// Tipos de entorno de ejecución
+    /// </summary>
+    public enum LanbetroEnvironmentType
+    {
+        None,
+        Standard
+    }
+}

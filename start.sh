@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# Builds, prepares run/ as the service's working directory, starts the stand-in server and runs
+# the CydeRel service under mono-service in the foreground; `kill $(cat run/CydeRel.lock)` stops it.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build src/CydeRel.csproj
+dotnet build stubs/StandInServer
+mkdir -p 'run/C:\dist'
+cp src/dist/* 'run/C:\dist/'
+cp src/tpv.config.json 'run/C:\dist\tpv.config.json'
+cp src/QuaneNix_LocalData.json 'run/C:\QuaneNix\Data\QuaneNix_LocalData.json'
+rm -f run/CydeRel.lock
+dotnet stubs/StandInServer/bin/Debug/net10.0/StandInServer.dll > run/StandInServer.log 2>&1 &
+trap "kill $!" EXIT
+mono-service --no-daemon -d:"$PWD/run" -l:"$PWD/run/CydeRel.lock" "$PWD/src/bin/Debug/net48/CydeRel.exe"
