@@ -15,7 +15,7 @@ namespace Microsoft.AspNetCore.Hosting.WindowsServices
 
         public WebHostService(IWebHost host)
         {
-            _host = host ?? throw new ArgumentNullException(nameof(host));
+            _host = host;
         }
 
         protected sealed override void OnStart(string[] args)

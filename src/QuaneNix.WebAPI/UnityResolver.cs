@@ -16,7 +16,7 @@ namespace QuaneNix.WebAPI
 
         public UnityResolver(IUnityContainer container)
         {
-            Container = container ?? throw new ArgumentNullException(nameof(container));
+            Container = container;
         }
 
         /// <summary>

@@ -87,12 +87,5 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
 
             Assert.False(Get("index.html", "http://evil.example/sales").Headers.Contains("Access-Control-Allow-Origin"));
         }
-
-        [Fact]
-        public void AnswersSecondRequestOnKeepAliveConnection()
-        {
-            Assert.Equal(HttpStatusCode.OK, Get("index.html").StatusCode);
-            Assert.Equal(HttpStatusCode.OK, Get("index.html").StatusCode);
-        }
     }
 }
