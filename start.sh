@@ -12,4 +12,6 @@ cp src/QuaneNix_LocalData.json 'run/C:\QuaneNix\Data\QuaneNix_LocalData.json'
 rm -f run/CydeRel.lock
 dotnet stubs/StandInServer/bin/Debug/net10.0/StandInServer.dll > run/StandInServer.log 2>&1 &
 trap "kill $!" EXIT
-mono-service --no-daemon -d:"$PWD/run" -l:"$PWD/run/CydeRel.lock" "$PWD/src/bin/Debug/net48/CydeRel.exe"
+# Mono's Web API self host keeps a pool thread waiting for each of its 200 pending requests, as
+# many as Mono's default pool maximum for two processors: a larger maximum leaves room for the rest.
+MONO_THREADS_PER_CPU=1000 mono-service --no-daemon -d:"$PWD/run" -l:"$PWD/run/CydeRel.lock" "$PWD/src/bin/Debug/net48/CydeRel.exe"
