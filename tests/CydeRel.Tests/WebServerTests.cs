@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace QuaneNix.Daemon.DesktopExecution.Tests
@@ -25,22 +25,8 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
             server = new WebServer(Url, Path.Combine(environment.Root, @"C:\dist"), ConfigurationHelper.WebServerFullNameIndexFileList,
                 ConfigurationHelper.WebServerMimeTypeMapping, ConfigurationHelper.WebServerAllowedOriginUrlList);
             server.Start();
-            // Start returns before the listener runs; a throwaway client waits for it.
-            using (var probe = new HttpClient { Timeout = TimeSpan.FromSeconds(1) })
-            {
-                for (int attempt = 0; attempt < 30; attempt++)
-                {
-                    try
-                    {
-                        probe.GetAsync(Url + "missing").Wait();
-                        break;
-                    }
-                    catch (AggregateException)
-                    {
-                        Thread.Sleep(100);
-                    }
-                }
-            }
+            // Start returns before the listener runs.
+            Assert.True(Task.Run(() => RunningService.WaitFor(async () => (await client.GetAsync(Url + "missing")).StatusCode == HttpStatusCode.NotFound)).Result);
         }
 
         public void Dispose()
