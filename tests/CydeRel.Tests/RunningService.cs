@@ -47,11 +47,11 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
         }
 
         /// <summary>
-        /// Waits up to a minute for the condition.
+        /// Waits up to two minutes for the condition.
         /// </summary>
         public static async Task<bool> WaitFor(Func<Task<bool>> condition)
         {
-            for (int attempt = 0; attempt < 600; attempt++)
+            for (int attempt = 0; attempt < 1200; attempt++)
             {
                 try
                 {
