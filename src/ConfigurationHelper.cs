@@ -720,10 +720,15 @@ namespace QuaneNix.Daemon.DesktopExecution
             switch (policyName)
             {
                 case "DefaultCorsPolicy":
+                    // Credentials are allowed only from the front end's origins: the static web
+                    // server's own and the allowed list.
+                    var allowedOriginList = new List<string>(WebServerAllowedOriginUrlList);
+                    if (Uri.TryCreate(GetWebServerHostUrl().Result, UriKind.Absolute, out Uri webServerUri))
+                        allowedOriginList.Add(webServerUri.GetLeftPart(UriPartial.Authority));
                     policyBuilder.AllowCredentials()
                                  .AllowAnyHeader()
                                  .AllowAnyMethod()
-                                 .SetIsOriginAllowed(host => true);
+                                 .WithOrigins(allowedOriginList.ToArray());
                     break;
             }
             return policyBuilder;

@@ -91,25 +91,24 @@ namespace QuaneNix.Daemon.DesktopExecution
             try
             {
                 Logger?.LogInfo(ConfigurationHelper.ApplicationStartingLogMessage);
-                // Parallel.Invoke receives async lambdas, which it treats as void delegates, so it
-                // returns once each lambda reaches its first await; the web, Web API and
-                // update-service startups keep running afterwards, and their exceptions never
-                // reach this catch block.
-                Parallel.Invoke(
-                    async () =>
+                // The web, Web API and update-service startups run in parallel and are waited for, so
+                // the servers are set before the start ends and their exceptions reach this catch
+                // block.
+                Task.WaitAll(
+                    Task.Run(async () =>
                     {
                         WebServer = await CreateAndInitializeWebServer().ConfigureAwait(false);
                         ((WebServer)WebServer).Start();
-                    },
-                    async () =>
+                    }),
+                    Task.Run(async () =>
                     {
                         WebAPIServer = await CreateAndInitializeWebAPIServer().ConfigureAwait(false);
                         await ((HttpSelfHostServer)WebAPIServer).OpenAsync().ConfigureAwait(false);
-                    },
-                    async () =>
+                    }),
+                    Task.Run(async () =>
                     {
                         await StartCommunicationWithUpdateService().ConfigureAwait(false);
-                    });
+                    }));
                 // Runs on its own background task, so the service start does not wait for the
                 // factory, the identity lookup or the pump controller initialization.
                 AutomaticallyConnectToFDCControllerIfNecessary();

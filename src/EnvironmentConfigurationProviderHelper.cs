@@ -24,10 +24,9 @@ namespace QuaneNix.Daemon.DesktopExecution
             IEnvironmentConfigurationProvider environmentConfigurationProvider;
             try
             {
-                // Activator.CreateInstance throws on a null type, and "as" yields null for a type
-                // that does not implement the interface; only the throwing case reaches the
-                // fallback below.
-                environmentConfigurationProvider = Activator.CreateInstance(await GetTypeFromAssemblyEnviromentConfigurationProviderConfigured().ConfigureAwait(false)) as IEnvironmentConfigurationProvider;
+                // Activator.CreateInstance throws on a null type, and the cast throws for a type
+                // that does not implement the interface; both reach the fallback below.
+                environmentConfigurationProvider = (IEnvironmentConfigurationProvider)Activator.CreateInstance(await GetTypeFromAssemblyEnviromentConfigurationProviderConfigured().ConfigureAwait(false));
             }
             catch (Exception)
             {

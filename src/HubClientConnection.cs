@@ -45,6 +45,13 @@ namespace QuaneNix.Daemon.DesktopExecution
 
                 builderHubConnectionUrl.Append(HubProxyName);
 
+                // The connection of an earlier Start is released before it is replaced.
+                if (HubConnection != null)
+                {
+                    HubConnection.Closed -= HubConnection_Closed;
+                    await HubConnection.DisposeAsync();
+                }
+
                 HubConnection = new HubConnectionBuilder().WithUrl(builderHubConnectionUrl.ToString()).Build();
                 // A new HubConnection is built on every Start, so handlers registered with On
                 // before Start are not carried over.

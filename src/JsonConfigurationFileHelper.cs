@@ -33,9 +33,9 @@ namespace QuaneNix.Daemon.DesktopExecution
                         await fStream.ReadAsync(buffer, 0, (int)fStream.Length).ConfigureAwait(false);
                     }
 
-                    // Decoding as ASCII turns any non-ASCII byte into '?', so settings values must
-                    // stay ASCII to read back unchanged.
-                    string fileContent = Encoding.ASCII.GetString(buffer);
+                    // Decoded as UTF-8, the encoding the writer below uses, without the byte-order
+                    // mark that some editors put first.
+                    string fileContent = Encoding.UTF8.GetString(buffer).TrimStart('\uFEFF');
 
                     var converter = new ExpandoObjectConverter();
                     dynamic dynamicObject = JsonConvert.DeserializeObject<ExpandoObject>(fileContent, converter);

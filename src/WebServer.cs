@@ -24,6 +24,7 @@ namespace QuaneNix.Daemon.DesktopExecution
         private HttpListener Listener { get; set; }
         private bool IsDisposed { get; set; } = false;
         private bool IsInitialized { get; set; } = false;
+        private object ListenerLock { get; } = new object();
 
         public WebServer(string url, string path, IList<string> fullNameIndexFileList, IDictionary<string, string> mimeTypeMappingDictionary, IList<string> allowedOriginList)
         {
@@ -39,15 +40,22 @@ namespace QuaneNix.Daemon.DesktopExecution
         {
             if (IsInitialized && !IsDisposed && IsStopped)
             {
+                // Marked as running before the thread starts, so a Stop that comes first keeps the
+                // listener from starting.
+                IsStopped = false;
                 // The async lambda returns at its first await, so the thread ends early and the
                 // loop continues on pool threads; Start returns before the listener is running.
                 new Thread(async () =>
                 {
                     try
                     {
-                        Listener.Start();
-
-                        IsStopped = false;
+                        lock (ListenerLock)
+                        {
+                            if (!IsStopped)
+                            {
+                                Listener.Start();
+                            }
+                        }
 
                         // Errors from a single request are swallowed so the loop keeps serving;
                         // after Stop, GetContextAsync fails and the loop checks IsStopped again.
@@ -67,6 +75,7 @@ namespace QuaneNix.Daemon.DesktopExecution
                     }
                     catch (Exception ex)
                     {
+                        IsStopped = true;
                         Logger?.LogError(ex);
                     }
                 }).Start();
@@ -81,10 +90,13 @@ namespace QuaneNix.Daemon.DesktopExecution
         {
             try
             {
-                if (!IsStopped)
+                lock (ListenerLock)
                 {
-                    Listener?.Stop();
-                    IsStopped = true;
+                    if (!IsStopped)
+                    {
+                        Listener?.Stop();
+                        IsStopped = true;
+                    }
                 }
             }
             catch (Exception e)
@@ -114,7 +126,7 @@ namespace QuaneNix.Daemon.DesktopExecution
         {
             try
             {
-                string filename = context.Request.Url.AbsolutePath;
+                string filename = Uri.UnescapeDataString(context.Request.Url.AbsolutePath);
                 // Removes the leading "/", so the root URL gives an empty name and falls back to
                 // the first index file that exists.
                 filename = filename.Substring(1);
@@ -155,13 +167,13 @@ namespace QuaneNix.Daemon.DesktopExecution
                             context.Response.StatusCode = 200;
                             context.Response.ContentType = mime;
                             context.Response.ContentLength64 = input.Length;
-                            context.Response.AddHeader("Date", DateTime.Now.ToString("r"));
-                            context.Response.AddHeader("Last-Modified", File.GetLastWriteTime(filename).ToString("r"));
+                            context.Response.AddHeader("Date", DateTime.UtcNow.ToString("r"));
+                            context.Response.AddHeader("Last-Modified", File.GetLastWriteTimeUtc(filename).ToString("r"));
                             context.Response.AddHeader("Access-Control-Allow-Headers", "Content-Type");
 
                             var referer = context.Request.UrlReferrer?.GetLeftPart(UriPartial.Authority);
 
-                            if (referer != null && AllowedOriginUrlList.Any(x => x.StartsWith(referer)))
+                            if (referer != null && AllowedOriginUrlList.Any(x => string.Equals(x, referer, StringComparison.OrdinalIgnoreCase)))
                             {
                                 context.Response.AddHeader("Access-Control-Allow-Origin", referer);
                             }

@@ -27,7 +27,17 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
             {
                 await Invoke<Task>("ConfigureLogManager");
                 var service = new CydeRel(await Invoke<Task<IWebHost>>("CreateWebHostBuilder"));
-                typeof(ServiceBase).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
+                try
+                {
+                    typeof(ServiceBase).GetMethod("OnStart", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, new object[] { new string[0] });
+                }
+                catch
+                {
+                    // A failed start ends the service's process; here the service is stopped to
+                    // release what it had started.
+                    typeof(ServiceBase).GetMethod("OnStop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(service, null);
+                    throw;
+                }
                 return service;
             }).GetAwaiter().GetResult();
         }

@@ -26,8 +26,15 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
                 {
                     Assert.True(await RunningService.WaitFor(async () => (await client.GetStringAsync("http://127.0.0.1:8080/")) == "<html></html>"));
                     Assert.True(await RunningService.WaitFor(async () => (await client.PostAsync("http://127.0.0.1:8091/Main/POSApplicationStarting/TPV-1", new StringContent(""))).IsSuccessStatusCode));
-                    var negotiate = await client.PostAsync("http://127.0.0.1:8092/signalr/pssHub/negotiate", new StringContent(""));
-                    Assert.Contains("connectionId", await negotiate.Content.ReadAsStringAsync());
+                    // The hubs allow credentials, so only the front end's origin gets the CORS header.
+                    foreach (var origin in new[] { "http://127.0.0.1:8080", "http://evil.example" })
+                    {
+                        var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:8092/signalr/pssHub/negotiate") { Content = new StringContent("") };
+                        request.Headers.Add("Origin", origin);
+                        var negotiate = await client.SendAsync(request);
+                        Assert.Contains("connectionId", await negotiate.Content.ReadAsStringAsync());
+                        Assert.Equal(origin == "http://127.0.0.1:8080", negotiate.Headers.Contains("Access-Control-Allow-Origin"));
+                    }
                 }
 
                 var lifeCycle = environment.Read(LifeCycleLog);
@@ -41,6 +48,25 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
                     listener.Start();
                     listener.Stop();
                 }
+            }
+        }
+
+        [Fact]
+        public void StartFailsWithoutCrashingWhenTheWebApiPortIsTaken()
+        {
+            using (var environment = new TestEnvironment())
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 8091);
+                listener.Start();
+                try
+                {
+                    Assert.ThrowsAny<Exception>(() => new RunningService());
+                }
+                finally
+                {
+                    listener.Stop();
+                }
+                Assert.Contains("Error crítico arrancando la aplicación", environment.Read(@"C:\QuaneNix\Logs\QuaneNix_DefaultLog.txt"));
             }
         }
 

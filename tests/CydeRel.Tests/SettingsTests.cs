@@ -45,6 +45,9 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
                 JsonConfigurationFileHelper.SetPropertyValueToConfigurationfile(SettingsFile, "Other", "42", true);
                 Assert.Equal("42", await JsonConfigurationFileHelper.GetProperyValueFromConfigurationfile(SettingsFile, "Other"));
                 Assert.Equal("TPV-1", await JsonConfigurationFileHelper.GetProperyValueFromConfigurationfile(SettingsFile, "Identity"));
+
+                System.IO.File.WriteAllText(SettingsFile, "{\"Identity\":\"TPV-Ñandú\"}", new System.Text.UTF8Encoding(true));
+                Assert.Equal("TPV-Ñandú", await JsonConfigurationFileHelper.GetProperyValueFromConfigurationfile(SettingsFile, "Identity"));
             }
         }
 

@@ -22,6 +22,7 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
         public WebServerTests()
         {
             File.WriteAllText(Path.Combine(environment.Root, "secret.txt"), "secret");
+            File.WriteAllText(Path.Combine(environment.Root, @"C:\dist", "a b.txt"), "spaced");
             server = new WebServer(Url, Path.Combine(environment.Root, @"C:\dist"), ConfigurationHelper.WebServerFullNameIndexFileList,
                 ConfigurationHelper.WebServerMimeTypeMapping, ConfigurationHelper.WebServerAllowedOriginUrlList);
             server.Start();
@@ -55,6 +56,7 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
             Assert.Equal("text/html", index.Content.Headers.ContentType.MediaType);
             Assert.Equal("<html></html>", index.Content.ReadAsStringAsync().Result);
 
+            Assert.Equal("spaced", Get("a%20b.txt").Content.ReadAsStringAsync().Result);
             Assert.Equal(HttpStatusCode.NotFound, Get("missing.html").StatusCode);
 
             foreach (string outside in new[] { "%2e%2e/secret.txt", Path.Combine(environment.Root, "secret.txt") })
@@ -71,7 +73,10 @@ namespace QuaneNix.Daemon.DesktopExecution.Tests
             var allowed = Get("index.html", "http://localhost:4200/sales");
             Assert.Equal("http://localhost:4200", allowed.Headers.GetValues("Access-Control-Allow-Origin").Single());
 
-            Assert.False(Get("index.html", "http://evil.example/sales").Headers.Contains("Access-Control-Allow-Origin"));
+            foreach (string referer in new[] { "http://evil.example/sales", "http://localhost:420/sales" })
+            {
+                Assert.False(Get("index.html", referer).Headers.Contains("Access-Control-Allow-Origin"), referer);
+            }
         }
     }
 }
