@@ -66,7 +66,7 @@ namespace QuaneNix.Daemon.DesktopExecution
                 EnvironmentConfigurationProvider = host.Services.GetRequiredService<IEnvironmentConfigurationProvider>();
                 // The host passed in is the ASP.NET Core host that serves the real-time hub, and
                 // it is kept so OnStopping can stop and dispose it.
-                SignalRServer = (IDisposable)host;                
+                SignalRServer = host;                
                 InitializeComponent();
             }
             catch (Exception ex)
